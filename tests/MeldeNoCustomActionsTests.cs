@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using MeldeNo;
 using Microsoft.Deployment.WindowsInstaller;
@@ -8,15 +9,12 @@ namespace Tests
     /// <summary>WriteRegistry and RemoveRegistry, run as the installer runs them.</summary>
     public class MeldeNoCustomActionsTests : System.IDisposable
     {
-        // The key paths are read from CustomActions itself.
-        private static readonly string ParentKey = KeyPath("REG_KEY_SCLINK").TrimEnd('\\');
-        private static readonly string Ver1Key = KeyPath("REG_KEY_SCLINK_VER1");
+        // The two key paths are read from CustomActions' private fields.
+        private static readonly string[] KeyPaths = typeof(CustomActions)
+            .GetFields(BindingFlags.NonPublic | BindingFlags.Static).Select(f => (string)f.GetValue(null)).ToArray();
+        private static readonly string Ver1Key = KeyPaths.Single(k => k.EndsWith("Ver1"));
+        private static readonly string ParentKey = KeyPaths.Single(k => !k.EndsWith("Ver1")).TrimEnd('\\');
         private const RegistryUtil.RootKey Root = RegistryUtil.RootKey.HKLM;
-
-        private static string KeyPath(string field)
-        {
-            return (string)typeof(CustomActions).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        }
 
         public void Dispose()
         {
