@@ -22,16 +22,18 @@ namespace Tests
             RegistryUtil.DeleteSubKeyTree(ParentKey, Root, false);
         }
 
-        [Fact]
-        public void WriteRegistryStoresTheInstallFolderInBothViews()
+        [Theory]
+        [InlineData("/opt/install folder")]
+        [InlineData("/opt/install;")]
+        public void WriteRegistryStoresTheInstallFolderInBothViews(string folder)
         {
-            Assert.Equal(ActionResult.Success, CustomActions.WriteRegistry(Installer.Session("/opt/install folder")));
+            Assert.Equal(ActionResult.Success, CustomActions.WriteRegistry(Installer.Session(folder)));
 
             string path = null, path64 = null;
             Assert.Equal(0u, RegistryUtil.GetValue(Ver1Key, "Path", ref path, Root));
             Assert.Equal(0u, RegistryUtil.GetValue(Ver1Key, "Path", ref path64, Root, false));
-            Assert.Equal("/opt/install folder", path);
-            Assert.Equal("/opt/install folder", path64);
+            Assert.Equal(folder, path);
+            Assert.Equal(folder, path64);
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace MeldeNo
 			}
 
 			// カスタム アクション データを取得
-			string sInstallFolderName = session.CustomActionData.ToString();
+			string sInstallFolderName = session["CustomActionData"];
 
 			// セットアップ情報を更新
 			RegistryUtil.SetValue(REG_KEY_SCLINK_VER1, "Path", sInstallFolderName, RegistryUtil.RootKey.HKLM);
