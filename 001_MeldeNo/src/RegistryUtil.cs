@@ -73,8 +73,11 @@ namespace MeldeNo
 		public static bool IsKeyExist(string key, RootKey rootKey = RootKey.HKLM, bool x64Redirection = true)
 		{
 			// A missing key and a key that cannot be opened both count as absent.
-			if (null == OpenSubKey(key, rootKey, x64Redirection, false))
-				return false;
+			using (var registryKey = OpenSubKey(key, rootKey, x64Redirection, false))
+			{
+				if (null == registryKey)
+					return false;
+			}
 
 			return true;
 		}
