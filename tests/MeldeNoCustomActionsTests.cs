@@ -22,11 +22,10 @@ namespace Tests
             RegistryUtil.DeleteSubKeyTree(ParentKey, Root, false);
         }
 
-        [Theory]
-        [InlineData("/opt/install folder")]
-        [InlineData("/opt/install;")]
-        public void WriteRegistryStoresTheInstallFolderInBothViews(string folder)
+        [Fact]
+        public void WriteRegistryStoresTheInstallFolderInBothViews()
         {
+            const string folder = "/opt/install folder;";
             Assert.Equal(ActionResult.Success, CustomActions.WriteRegistry(Installer.Session(folder)));
 
             string path = null, path64 = null;
