@@ -1,5 +1,5 @@
 /*
- * Stand-in for the firewall helper DLL that 002_MinoMex loads, and for the firewall behind it.
+ * Stand-in for the firewall helper DLL that MinoMex loads, and for the firewall behind it.
  * The exceptions are kept as lines "name<TAB>proc" in firewall.txt in the current folder.
  * Both functions return 0 on success, non-zero when that file cannot be read or written.
  */

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the three kernel32 loader functions that 002_MinoMex calls, which Linux does
+ * Stand-in for the three kernel32 loader functions that MinoMex calls, which Linux does
  * not have: LoadLibrary, GetProcAddress and FreeLibrary on dlopen, dlsym and dlclose.
  */
 #include <dlfcn.h>
