@@ -123,7 +123,7 @@ namespace MeldeNo
 			{
 				// Any exception is turned into an error code instead of propagating to the
 				// installer.
-				error = 0 != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
+				error = ERROR_SUCCESS != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
 			}
 			return error;
 		}
@@ -203,7 +203,7 @@ namespace MeldeNo
 			}
 			catch
 			{
-				error = 0 != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
+				error = ERROR_SUCCESS != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
 			}
 			return error;
 		}
@@ -235,7 +235,7 @@ namespace MeldeNo
 			}
 			catch
 			{
-				error = 0 != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
+				error = ERROR_SUCCESS != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
 			}
 			return error;
 		}
@@ -263,7 +263,7 @@ namespace MeldeNo
 					}
 					catch
 					{
-						error = 0 != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
+						error = ERROR_SUCCESS != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
 					}
 				}
 			}
@@ -295,7 +295,7 @@ namespace MeldeNo
 					}
 					catch
 					{
-						error = 0 != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
+						error = ERROR_SUCCESS != Marshal.GetLastWin32Error() ? (uint)Marshal.GetLastWin32Error() : ERROR_FUNCTION_FAILED;
 					}
 				}
 			}
